@@ -698,7 +698,7 @@ namespace UnityEngine
 
             foreach (GameObject gameObject in objects.ToArray())
             {
-                if (gameObject.transform.parent == null)
+                if (gameObject.transform.parent == null && !gameObject.kept)
                     DestroyNow(gameObject);
             }
 
@@ -719,7 +719,7 @@ namespace UnityEngine
 
             foreach (GameObject gameObject in objects.ToArray())
             {
-                if (gameObject.transform.parent == null)
+                if (gameObject.transform.parent == null && !gameObject.kept)
                     WakeTree(gameObject);
             }
         }

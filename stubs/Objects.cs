@@ -78,6 +78,15 @@ namespace UnityEngine
             Engine.Destroy(obj, t);
         }
 
+        /// <summary>
+        /// Keeps the object, with its children, when another scene loads.
+        /// </summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject gameObject = target is Component component ? component.gameObject : (GameObject)target;
+            gameObject.transform.root.gameObject.kept = true;
+        }
+
         public static T FindFirstObjectByType<T>() where T : Object
         {
             foreach (T found in Engine.FindAll<T>())
@@ -106,6 +115,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
+        internal bool kept;
 
         public string tag = "Untagged";
         public int layer;
