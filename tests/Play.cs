@@ -20,14 +20,14 @@ public static class Play
     {
         PlayerPrefs.UseFile(Path.Combine(Path.GetTempPath(), $"game-test-{Guid.NewGuid():N}.prefs"));
         Time.timeScale = 1f;
-        UnityEngine.Random.InitState(seed);
-        Load(scene);
+        Load(scene, seed);
     }
 
     /// <summary>
-    /// Loads the scene, keeping the saved settings, and runs its first frame.
+    /// Loads the scene, keeping the saved settings, and runs its first frame; a seed is set once the
+    /// old scene is gone, so a seed always gives the same run.
     /// </summary>
-    public static void Load(string scene)
+    public static void Load(string scene, int? seed = null)
     {
         if (!registered)
         {
@@ -37,6 +37,10 @@ public static class Play
 
         SceneManager.LoadScene(scene);
         Engine.Step();
+
+        if (seed.HasValue)
+            UnityEngine.Random.InitState(seed.Value);
+
         Engine.Step();
     }
 
