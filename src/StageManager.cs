@@ -196,6 +196,8 @@ public class StageManager : MonoBehaviour
         // Every scene load resumes at the first stage of the furthest saved zone, never mid-zone.
         currentZone = GetCheckpointZone();
 
+        RewardSpawner.ResetOfferedRewards();
+
         currentStage = 1;
 
         StartCurrentStage();
