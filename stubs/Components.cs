@@ -35,7 +35,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
         public bool flipY;
         public bool enabled = true;
     }

@@ -434,7 +434,7 @@ namespace UnityEngine
 
         // ---- instantiate and destroy ----
 
-        internal static T Instantiate<T>(T original, Transform parent, Vector3? position, Quaternion? rotation)
+        internal static T Instantiate<T>(T original, Transform parent, Vector3 position, Quaternion rotation)
             where T : Object
         {
             GameObject source = original is Component component ? component.gameObject : original as GameObject;
@@ -458,11 +458,8 @@ namespace UnityEngine
             if (parent != null)
                 copy.transform.SetParent(parent, false);
 
-            if (position.HasValue)
-            {
-                copy.transform.position = position.Value;
-                copy.transform.rotation = rotation.Value;
-            }
+            copy.transform.position = position;
+            copy.transform.rotation = rotation;
 
             building = wasBuilding;
             WakeTree(copy);

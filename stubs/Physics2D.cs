@@ -71,7 +71,7 @@ namespace UnityEngine
         /// </summary>
         public ColliderDistance2D Distance(Collider2D other)
         {
-            return new ColliderDistance2D { distance = Physics2D.Gap(this, other), isValid = true };
+            return new ColliderDistance2D { distance = Physics2D.Gap(this, other) };
         }
     }
 
@@ -87,7 +87,7 @@ namespace UnityEngine
     /// </summary>
     public sealed class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1f, 1f);
 
         internal Vector2 HalfSize
         {
@@ -102,7 +102,6 @@ namespace UnityEngine
     public struct ColliderDistance2D
     {
         public float distance { get; set; }
-        public bool isValid { get; set; }
     }
 
     public struct RaycastHit2D

@@ -18,7 +18,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
         public static float time => (float)timeValue;
-        public static float unscaledTime => (float)unscaledTimeValue;
         public static int frameCount { get; private set; }
 
         internal static void Advance()
