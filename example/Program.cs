@@ -54,11 +54,11 @@ public static class Program
                 Hold(words[1], Seconds(words[2]));
                 break;
             case "press" when words.Length == 2:
-                Hold(words[1], Engine.FrameTime);
+                Hold(words[1], 1);
                 Frames(1);
                 break;
             case "click":
-                Hold("mouse", Engine.FrameTime);
+                Hold("mouse", 1);
                 Frames(1);
                 break;
             case "wait" when words.Length == 2:
@@ -129,11 +129,6 @@ public static class Program
 
         foreach (ButtonControl key in held)
             key.SetPressed(false);
-    }
-
-    private static void Hold(string keys, float seconds)
-    {
-        Hold(keys, (int)Math.Round(seconds / Engine.FrameTime));
     }
 
     private static ButtonControl[] Keys(string keys)

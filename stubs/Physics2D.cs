@@ -288,17 +288,20 @@ namespace UnityEngine
 
             HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
             Collider2D[] live = colliders.FindAll(collider => collider.Live).ToArray();
+            Rigidbody2D[] owners = Array.ConvertAll(live, collider => collider.attachedRigidbody);
 
-            foreach (Collider2D a in live)
+            for (int i = 0; i < live.Length; i++)
             {
-                Rigidbody2D body = a.attachedRigidbody;
+                Collider2D a = live[i];
 
-                if (body == null)
+                if (owners[i] == null)
                     continue;
 
-                foreach (Collider2D b in live)
+                for (int j = 0; j < live.Length; j++)
                 {
-                    if (a == b || (!a.isTrigger && !b.isTrigger) || b.attachedRigidbody == body)
+                    Collider2D b = live[j];
+
+                    if (i == j || (!a.isTrigger && !b.isTrigger) || owners[j] == owners[i])
                         continue;
 
                     if (Gap(a, b) < 0f)
