@@ -119,6 +119,11 @@ public class ChargedRangedAttack : MonoBehaviour
 
     void Shoot()
     {
+        if (player == null)
+        {
+            return;
+        }
+
         // Aim is taken at the moment of firing, after the charge, from firePoint rather than the
         // body centre.
         Vector2 direction =
@@ -168,5 +173,8 @@ public class ChargedRangedAttack : MonoBehaviour
             chargeVisual.localScale = Vector3.zero;
             chargeVisual.gameObject.SetActive(false);
         }
+
+        // Turning off stops the charge coroutine, so a new attack may start once on again.
+        IsAttacking = false;
     }
 }

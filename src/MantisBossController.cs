@@ -86,7 +86,7 @@ public class MantisBossController : MonoBehaviour, IBossFightController
             if (fightRoutine != null)
             {
                 // Only FightLoop stops here; weapon coroutines started from AttackCombo keep
-                // running, but each exits on the fightActive check.
+                // running, but each exits on the fightActive check without moving the weapon.
                 StopCoroutine(fightRoutine);
                 fightRoutine = null;
             }
@@ -413,9 +413,10 @@ public class MantisBossController : MonoBehaviour, IBossFightController
             yield break;
         }
 
-        // Starts from the current angle, so a swing interrupted earlier carries on smoothly from
-        // where it stopped.
-        float startAngle = weapon.localEulerAngles.z;
+        // Starts from the current angle, taken within half a turn of the weapon's idle angle, so a
+        // swing interrupted earlier carries on smoothly from where it stopped.
+        float idleAngle = weapon == leftWeaponPivot ? leftIdleAngle : rightIdleAngle;
+        float startAngle = idleAngle + Mathf.DeltaAngle(idleAngle, weapon.localEulerAngles.z);
 
         if (duration <= 0f)
         {
@@ -430,15 +431,19 @@ public class MantisBossController : MonoBehaviour, IBossFightController
             time += Time.deltaTime;
 
             float t = Mathf.Clamp01(time / duration);
-            // LerpAngle takes the short way around, so targets like -100 and 260 are the same
-            // pose.
-            float angle = Mathf.LerpAngle(startAngle, targetAngle, t);
+            // A plain Lerp sweeps past the idle angle, so the final slash of more than half a turn
+            // swings forward and not the short way round the back.
+            float angle = Mathf.Lerp(startAngle, targetAngle, t);
 
             SetWeaponAngle(weapon, angle);
             yield return null;
         }
 
-        SetWeaponAngle(weapon, targetAngle);
+        // A swing cut short by the end of the fight leaves the weapons as ResetWeapons set them.
+        if (fightActive)
+        {
+            SetWeaponAngle(weapon, targetAngle);
+        }
     }
 
     private void SetWeaponAngle(Transform weapon, float angle)

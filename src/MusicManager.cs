@@ -81,8 +81,8 @@ public class MusicManager : MonoBehaviour
         if (clip == null)
             return;
 
-        // Asking for the track that is already playing does nothing, so the music does not
-        // restart.
+        // Asking for the track that is already playing or on its way in does nothing, so the music
+        // does not restart.
         if (
          currentClip == clip &&
          source.isPlaying)
@@ -94,6 +94,8 @@ public class MusicManager : MonoBehaviour
         {
             StopCoroutine(fadeRoutine);
         }
+
+        currentClip = clip;
 
         fadeRoutine = StartCoroutine(
             ChangeMusic(clip)
@@ -125,8 +127,6 @@ public class MusicManager : MonoBehaviour
         source.Stop();
 
         source.clip = newClip;
-
-        currentClip = newClip;
 
         source.volume = 0f;
 

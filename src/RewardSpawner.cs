@@ -339,14 +339,6 @@ public class RewardSpawner : MonoBehaviour
             return;
         }
 
-        // Healing никогда не постоянно исчезает из пула.
-        if (mode != RewardMode.ForceHeal)
-        {
-            offeredRewards.Add(
-                selected.prefab
-            );
-        }
-
         //
         // RewardPoint
         //
@@ -363,6 +355,14 @@ public class RewardSpawner : MonoBehaviour
 
                 return;
             }
+        }
+
+        // Healing никогда не постоянно исчезает из пула.
+        if (mode != RewardMode.ForceHeal)
+        {
+            offeredRewards.Add(
+                selected.prefab
+            );
         }
 
         Debug.Log(

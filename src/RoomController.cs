@@ -153,6 +153,12 @@ public class RoomController : MonoBehaviour
         {
             enemySpawner =
                 GetComponentInChildren<EnemySpawner>(true);
+
+            if (enemySpawner != null)
+            {
+                enemySpawner.AllEnemiesDefeated +=
+                    ClearRoom;
+            }
         }
 
         if (enemySpawner == null)

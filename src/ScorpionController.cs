@@ -205,6 +205,12 @@ public class ScorpionController : MonoBehaviour
 
     private void ShootSpread()
     {
+        // A player destroyed during the charge leaves nothing to aim at.
+        if (player == null)
+        {
+            return;
+        }
+
         Vector2 directionToPlayer =
             ((Vector2)player.position - (Vector2)firePoint.position).normalized;
 

@@ -426,14 +426,14 @@ namespace UnityEngine
             return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
         }
 
-        public static float LerpAngle(float a, float b, float t)
+        public static float DeltaAngle(float current, float target)
         {
-            float delta = Repeat(b - a, 360f);
+            float delta = Repeat(target - current, 360f);
 
             if (delta > 180f)
                 delta -= 360f;
 
-            return a + delta * Clamp01(t);
+            return delta;
         }
 
         public static float SmoothStep(float from, float to, float t)

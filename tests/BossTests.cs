@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -131,6 +132,19 @@ public class BossTests
 
         Assert.Equal(2, player.CurrentHealth);
         Assert.Equal(last, boss.transform.position);
+
+        // Every slash, the final one of more than half a turn too, swings forward past the idle
+        // angle and never round the back.
+        List<float> angles = new List<float>();
+        for (int i = 0; i < 150 && player.CurrentHealth > 0; i++)
+        {
+            Play.Frames(1);
+            angles.Add(Part("LeftBlade").localEulerAngles.z);
+            angles.Add(Part("RightBlade").localEulerAngles.z);
+        }
+
+        Assert.Contains(angles, angle => Mathf.Abs(angle - 235f) < 1f);
+        Assert.DoesNotContain(angles, angle => angle > 130f && angle < 230f);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -109,6 +110,26 @@ public class CombatTests
         RunTests.WalkTo(Vector3.zero);
         Play.Seconds(0.3f);
         Assert.All(doors, door => Assert.False(door.GetComponent<SpriteRenderer>().enabled));
+
+        // Rooms whose spawner is left unassigned find it when the stage configures their combat.
+        RoomTemplate[] prefabs = (RoomTemplate[])typeof(DungeonGenerator)
+            .GetField("roomPrefabs", BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(Play.Find<DungeonGenerator>());
+        try
+        {
+            foreach (RoomTemplate prefab in prefabs)
+                Scenes.Set(prefab.GetComponent<RoomController>(), "enemySpawner", null);
+            Play.Load("Game", 7);
+            Play.Player.transform.position = RunTests.Neighbour().transform.position;
+            Play.Frames(1);
+            Assert.NotEmpty(Enemies());
+            Assert.Contains("Rooms cleared: 1/", Play.Output(RunTests.Clear));
+        }
+        finally
+        {
+            foreach (RoomTemplate prefab in prefabs)
+                Scenes.Set(prefab.GetComponent<RoomController>(), "enemySpawner", prefab.GetComponentInChildren<EnemySpawner>(true));
+        }
     }
 
     [Fact]
@@ -269,6 +290,15 @@ public class CombatTests
             Play.Frames(1);
         Flight(player, out lost);
         Assert.Equal(1, lost);
+
+        for (int i = 0; i < 200 && !charge.activeSelf; i++)
+            Play.Frames(1);
+        shooter.gameObject.SetActive(false);
+        Play.Frames(1);
+        shooter.gameObject.SetActive(true);
+        for (int i = 0; i < 200 && Shots().Length == 0; i++)
+            Play.Frames(1);
+        Assert.NotEmpty(Shots());
     }
 
     [Fact]

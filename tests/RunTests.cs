@@ -414,6 +414,12 @@ public class RunTests
         Assert.Equal("zone 1 theme", music.clip.name);
         Assert.True(music.isPlaying);
 
+        Play.Find<MusicManager>().PlayBoss();
+        Play.Frames(5);
+        Play.Find<MusicManager>().PlayZone(1);
+        Play.Seconds(1.5f);
+        Assert.Equal("zone 1 theme", music.clip.name);
+
         Play.Seconds(0.5f);
         Assert.DoesNotContain("SFX_step", Sounds());
         Play.Hold("d", 0.3f);
