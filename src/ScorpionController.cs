@@ -223,12 +223,12 @@ public class ScorpionController : MonoBehaviour
 
     private void ShootProjectile(Vector2 direction)
     {
-        PaperProjectile shortProjectile = Instantiate(
+        PaperProjectile projectile = Instantiate(
             projectilePrefab,
             firePoint.position,
             Quaternion.identity);
 
-        shortProjectile.Initialize(
+        projectile.Initialize(
             direction,
             projectileSpeed,
             damage);
