@@ -58,16 +58,16 @@ public class StagePortal : MonoBehaviour
         {
             time += Time.deltaTime;
 
-            float alpha =
+            float t =
                 Mathf.Clamp01(time / appearDuration);
 
-            alpha = Mathf.SmoothStep(0f, 1f, alpha);
+            t = Mathf.SmoothStep(0f, 1f, t);
 
             transform.localScale =
                 Vector3.Lerp(
                     Vector3.zero,
                     targetScale,
-                    alpha);
+                    t);
 
             yield return null;
         }
