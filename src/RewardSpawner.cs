@@ -479,19 +479,19 @@ public class RewardSpawner : MonoBehaviour
             List<RewardEntry> weapons
         )
     {
-        int originalOrigami =
+        int availableOrigamiWeight =
             origami != null &&
             origami.Count > 0
             ? origamiWeight : 0;
 
-        int originalWeapon =
+        int availableWeaponWeight =
             weapons != null &&
             weapons.Count > 0
             ? weaponWeight : 0;
 
         int totalWeight =
-            originalOrigami +
-            originalWeapon;
+            availableOrigamiWeight +
+            availableWeaponWeight;
 
         // Returns null when neither list has entries, or when the weights of the non-empty types
         // add to zero or less.
@@ -506,7 +506,7 @@ public class RewardSpawner : MonoBehaviour
 
         // A roll below the origami weight picks origami; everything else picks weapons. With a
         // zero origami weight, weapons are always chosen.
-        if (roll < originalOrigami)
+        if (roll < availableOrigamiWeight)
             return origami;
 
         return weapons;
