@@ -15,7 +15,7 @@ public class StageProgressUI : MonoBehaviour
             stageManager = FindFirstObjectByType<StageManager>();
 
         progressSlider.minValue = 0;
-        // 15 rooms in total, which matches three zones of five stages in the formula below.
+        // 15 stages in total: three zones of five stages, as in the formula below.
         progressSlider.maxValue = 15;
 
         Refresh();
@@ -43,8 +43,8 @@ public class StageProgressUI : MonoBehaviour
         lastStage = stageManager.CurrentStage;
 
         // Zones count from 1. Zone 2, stage 3 gives (2 - 1) * 5 + 3 = 8.
-        int completedRooms = (lastZone - 1) * 5 + lastStage;
+        int overallStage = (lastZone - 1) * 5 + lastStage;
 
-        progressSlider.value = completedRooms;
+        progressSlider.value = overallStage;
     }
 }
