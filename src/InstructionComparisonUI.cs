@@ -132,7 +132,7 @@ public class InstructionComparisonUI : MonoBehaviour
     {
         if (instruction != null)
         {
-            instruction.ReopenAllowed();
+            instruction.AllowReopen();
         }
 
         Close();

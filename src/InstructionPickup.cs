@@ -14,7 +14,7 @@ public class InstructionPickup : MonoBehaviour
     private bool playerNearby;
     /// <summary>
     /// opened stops repeated E presses from reopening the panel. Decline clears it through
-    /// ReopenAllowed, and Accept destroys the pickup.
+    /// AllowReopen, and Accept destroys the pickup.
     /// </summary>
     private bool opened;
 
@@ -81,7 +81,7 @@ public class InstructionPickup : MonoBehaviour
         Destroy(gameObject);
     }
 
-    public void ReopenAllowed()
+    public void AllowReopen()
     {
         opened = false;
     }

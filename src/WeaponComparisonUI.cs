@@ -108,7 +108,7 @@ public class WeaponComparisonUI : MonoBehaviour
 
     public void Decline()
     {
-        instruction.ReopenAllowed();
+        instruction.AllowReopen();
         Close();
     }
 

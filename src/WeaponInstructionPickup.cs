@@ -90,7 +90,7 @@ public class WeaponInstructionPickup : MonoBehaviour
         Destroy(gameObject);
     }
 
-    public void ReopenAllowed()
+    public void AllowReopen()
     {
         opened = false;
     }
